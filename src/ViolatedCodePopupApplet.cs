@@ -3,7 +3,6 @@
 using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.CDR.CaseFramework;
-using Welririx.CDR.HarmfulSubstance;
 
 #endregion
 
