@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Linq;
 using System.IO;
 using Welririx.CDR.CodeEnforcement;
 using Welririx.Core;
@@ -58,6 +60,37 @@ namespace Welririx.CDR.CodeEnforcement.Example
                 Step("Save group ZN", () => s_host.Raise("OnSaveCVGroup"));
                 Post("trCodeViolationTree", new TreeSelectionState("GROUP_TMP"));
                 Step("Delete group TMP", () => s_host.Raise("OnDeleteCVGroup"));
+
+                Console.WriteLine("== Code violations and case types of group ZN");
+                Post("trCodeViolationTree", new TreeSelectionState("VCAT_ZN"));
+                Step("Open the code violations of ZN", () => s_host.Raise("LoadGrid"));
+                GridState grid = s_host.Grid("grCVTypes");
+                grid.PostAdded(new Hashtable { { "gcCode", "ZN-100" }, { "gcDescription", "Fence too high" }, { "gcCodeText", "Fences may not exceed 6 ft." }, { "gcEffectiveDate", "2020-01-01" } });
+                grid.PostAdded(new Hashtable { { "gcCode", "ZN-200" }, { "gcDescription", "Junk vehicle" } });
+                Step("Save ZN-100 and ZN-200", () => s_host.SaveGrid("grCVTypes"));
+                Rows("grCVTypes");
+                grid.PostAdded(new Hashtable { { "gcCode", "ZN-100" } });
+                Step("Save ZN-100 again", () => s_host.SaveGrid("grCVTypes"));
+                grid.PostUpdated("ZN-200", new Hashtable { { "gcDescription", "Inoperable vehicle in yard" } });
+                Step("Edit ZN-200", () => s_host.SaveGrid("grCVTypes"));
+                Rows("grCVTypes");
+                grid.PostDeleted("ZN-200");
+                Step("Delete ZN-200", () => s_host.Raise("OnDeleteCVType"));
+                Rows("grCVTypes");
+                Step("Look up a code violation type from gcCode", () => s_host.RaiseFrom("grCVTypes!gcCode", "CaseCVTypePopup"));
+                s_host.Grid("gdCodeViolationTypes").PostSelected("ZN-100");
+                Step("Choose ZN-100", () => s_host.Raise("OnClickSelect"));
+                Post("trCodeViolationTree", new TreeSelectionState("CCAT_ZN"));
+                Step("Open the case types of ZN", () => s_host.Raise("LoadGrid"));
+                s_host.Grid("grCaseTypes").PostAdded(new Hashtable { { "gcCaseType", "Housing" } });
+                Step("Link case type Housing", () => s_host.Raise("OnCreateCaseType"));
+                s_host.Grid("grCaseTypes").PostAdded(new Hashtable { { "gcCaseType", "Housing" } });
+                Step("Link case type Housing again", () => s_host.Raise("OnCreateCaseType"));
+                s_host.Grid("grCaseTypes").PostAdded(new Hashtable { { "gcCaseType", "Farm" } });
+                Step("Link case type Farm", () => s_host.Raise("OnCreateCaseType"));
+                s_host.Grid("grCaseTypes").PostUpdated(1, new Hashtable { { "gcEffectiveDate", "2021-01-01" } });
+                Step("Re-link Housing from 2021", () => s_host.Raise("OnUpdateCaseType"));
+                Rows("grCaseTypes");
             }
         }
 
@@ -65,6 +98,13 @@ namespace Welririx.CDR.CodeEnforcement.Example
         {
             s_host.Post(strControl, value);
             Console.WriteLine("   post " + strControl + " = " + value);
+        }
+
+        /// <summary>Prints the rows that a grid shows.</summary>
+        private static void Rows(string strGrid)
+        {
+            foreach (GridState.GridRow row in s_host.Grid(strGrid).Rows)
+                Console.WriteLine("   | " + string.Join(" | ", row.Cells.Select(c => c.Column.ID + "=" + Converter.CastToString(c.Value))));
         }
 
         /// <summary>Runs one step and prints its result and the commands it sent back.</summary>

@@ -64,8 +64,8 @@ namespace Welririx.UI.Web
 
     /// <summary>
     /// An applet: its components, state, pages and the commands it sends back. Each request runs
-    /// RetrieveStateSettings, the posted bindings, the event, then loads the pages the event opened,
-    /// runs InitialLoad, fills the bound controls, and ends with SaveStateSettings.
+    /// RetrieveStateSettings, the posted bindings, the event, then loads the views the event opened,
+    /// runs InitialLoad when one is a page, fills the bound controls, and ends with SaveStateSettings.
     /// </summary>
     public abstract class VisualApplet
     {
@@ -291,7 +291,9 @@ namespace Welririx.UI.Web
                     List<View> views = m_pending.ToList();
                     m_pending.Clear();
                     views.ForEach(LoadView);
-                    res += InitialLoad();
+                    // A view swapped into a container is part of the page: only a page runs InitialLoad.
+                    if (views.Any(v => v.Slot == "main" || v.Slot == "modal"))
+                        res += InitialLoad();
                     views.ForEach(RenderView);
                 }
                 if (!IsClosed) SaveStateSettings(false);

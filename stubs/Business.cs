@@ -272,7 +272,7 @@ namespace Welririx.Core.Business
                 string[] names = strPath.Split('.');
                 for (int i = 0; i < names.Length; i++)
                 {
-                    PropertyInfo prop = target.GetType().GetProperty(names[i]);
+                    PropertyInfo prop = FindProperty(target.GetType(), names[i]);
                     if (prop == null) return Result.NoDataFound;
                     if (i == names.Length - 1)
                         prop.SetValue(target, Converter.CastTo(value, prop.PropertyType), null);
@@ -287,13 +287,19 @@ namespace Welririx.Core.Business
             }
         }
 
+        /// <summary>A public property, or one that the class implements for an interface only.</summary>
+        private static PropertyInfo FindProperty(Type type, string strName)
+        {
+            return type.GetProperty(strName) ?? type.GetInterfaces().Select(i => i.GetProperty(strName)).FirstOrDefault(p => p != null);
+        }
+
         /// <summary>Reads a property by a dotted path; null when a name is not a property.</summary>
         public object GetProperty(string strPath)
         {
             object target = this;
             foreach (string strName in strPath.Split('.'))
             {
-                PropertyInfo prop = target == null ? null : target.GetType().GetProperty(strName);
+                PropertyInfo prop = target == null ? null : FindProperty(target.GetType(), strName);
                 if (prop == null) return null;
                 target = prop.GetValue(target, null);
             }
