@@ -217,7 +217,7 @@ namespace Welririx.CDR.CodeEnforcement
 					int	nKey = (int)GetStateValue("AssociatedKey");
 
 					// If primary key exists, the page functions as an info viewer.
-					if (nKey > 1)
+					if (nKey > 0)
 					{
 						result	+= ReloadViolatedCodeCollection();
 					}

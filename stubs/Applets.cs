@@ -82,6 +82,7 @@ namespace Welririx.UI.Web
         private bool m_bInvalid;
         private EventDelegate m_callback;
         private VisualApplet m_parent;
+        private object[] m_closeValues;
 
         protected VisualApplet()
         {
@@ -198,18 +199,18 @@ namespace Welririx.UI.Web
 
         /// <summary>
         /// Closes the modal page; a method name as first value is then run on the applet. A child
-        /// applet ends and hands the values to its parent's callback.
+        /// applet ends when the request is done and hands the values to its parent's callback.
         /// </summary>
         public virtual Result CloseModalView(params object[] values)
         {
-            View modal = m_views.FirstOrDefault(v => v.Slot == "modal");
-            if (modal != null) RemoveView(modal);
             Page.AddCommand(new Command("CloseModalView", values));
             if (m_callback != null)
             {
-                Close();
-                return m_parent.Run(() => m_callback(values), true);
+                m_closeValues = values;
+                return Result.Success;
             }
+            View modal = m_views.FirstOrDefault(v => v.Slot == "modal");
+            if (modal != null) RemoveView(modal);
             if (values.Length > 0 && values[0] is string)
                 return (Result)GetType().GetMethod((string)values[0]).Invoke(this, null);
             return Result.Success;
@@ -295,6 +296,12 @@ namespace Welririx.UI.Web
                     if (views.Any(v => v.Slot == "main" || v.Slot == "modal"))
                         res += InitialLoad();
                     views.ForEach(RenderView);
+                }
+                if (m_closeValues != null)
+                {
+                    // A child ends once its request is done and hands its values to the parent.
+                    Close();
+                    res += m_parent.Run(() => m_callback(m_closeValues), true);
                 }
                 if (!IsClosed) SaveStateSettings(false);
             }

@@ -110,6 +110,7 @@ namespace Welririx.Core
             if (type == typeof(string)) return strValue;
             if (type == typeof(DateTime)) return strValue.Length == 0 ? Business.NullDefault.DateTimeDefault : DateTime.Parse(strValue);
             if (type == typeof(bool)) return strValue.Length > 0 && Convert.ToBoolean(obj);
+            if (type.IsEnum) return Enum.Parse(type, strValue, true);
             if (strValue.Length == 0) return type.IsValueType ? Activator.CreateInstance(type) : null;
             return Convert.ChangeType(obj, type);
         }
