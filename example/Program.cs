@@ -91,6 +91,70 @@ namespace Welririx.CDR.CodeEnforcement.Example
                 s_host.Grid("grCaseTypes").PostUpdated(1, new Hashtable { { "gcEffectiveDate", "2021-01-01" } });
                 Step("Re-link Housing from 2021", () => s_host.Raise("OnUpdateCaseType"));
                 Rows("grCaseTypes");
+
+                Console.WriteLine("== Code violations of case 1, seen from its case viewer");
+                foreach (string strAction in new[] { "Add", "Update", "Delete", "View Code Violations" })
+                    user.Grant("CDR/Code Enforcement/Case/View Case/View Code Violations/" + strAction);
+                foreach (string strAction in new[] { "Add", "Update", "Delete", "View" })
+                    foreach (string strStatus in new[] { "OPEN", "VIOLATION" })
+                        user.Grant("CDR/Code Enforcement/Status Codes/Case/View Case/View Code Violations/" + strAction + "/Status/" + strStatus);
+                AppletDelegate viewer = new AppletDelegate("CASEVIEWER");
+                viewer.Properties["BaseAccessPath"] = "CDR/Code Enforcement/Case/View Case/";
+                viewer.Properties["AccessType"] = "InfoViewer";
+                s_host = new AppletHost(strWebRoot, user);
+                Step("Open the grid of case 1", () => { s_host.StartContained<ViolatedCodeGridApplet>(viewer, 1); return Result.Success; });
+                Step("Record Code Violations", () => s_host.Raise("AddViolatedCode"));
+                Rows("gdSearch");
+                Post("ebCodeViol", "ZN-?%");
+                Step("Search ZN-?%", () => s_host.Raise("OnClickSearch"));
+                Rows("gdSearch");
+                s_host.Grid("gdSearch").PostSelected("ZN-100");
+                Post("ebLocation", "Backyard");
+                Post("ebStatus", "OPEN");
+                Step("Save ZN-100", () => s_host.Raise("SaveViolatedCode"));
+                Rows("gdCodeViolation");
+                Console.WriteLine("   case 1 status: " + s_db.Scalar("SELECT CaseInfoStatus FROM \"Case\" WHERE CaseKey = 1"));
+                s_host.Grid("gdSearch").PostSelected();
+                Step("Save & Close with no row selected", () => s_host.Raise("OnClickRecordCodeViolationSaveAndClose"));
+                Step("Close", () => s_host.Raise("OnCloseCondition"));
+                Rows("grdViolatedCode");
+                Step("Edit violation 1", () => s_host.Raise("EditViolatedCode", 1));
+                Console.WriteLine("   EditBox1 = " + s_host.Value("EditBox1") + ", EditBox2 = " + s_host.Value("EditBox2"));
+                Post("EditBox2", "Front yard");
+                Step("Save violation 1", () => s_host.Raise("SaveViolatedCode"));
+                Rows("grdViolatedCode");
+                Step("Update status with no row selected", () => s_host.Raise("OnClickUpdateStatus"));
+                s_host.Grid("grdViolatedCode").PostSelected(1);
+                Step("Update status of violation 1", () => s_host.Raise("OnClickUpdateStatus"));
+                Post("ebStatusCode", "CORRECTED");
+                Post("ebStatusDate", "2026-12-01");
+                Post("ebComments", "Fence lowered");
+                Step("OK", () => s_host.Raise("OnClickOK"));
+                Rows("grdViolatedCode");
+                Step("Record ZN-100 again and close", () => s_host.Raise("AddViolatedCode"));
+                s_host.Grid("gdSearch").PostSelected("ZN-100");
+                Step("Save & Close", () => s_host.Raise("OnClickRecordCodeViolationSaveAndClose"));
+                Rows("grdViolatedCode");
+                s_host.Grid("grdViolatedCode").PostDeleted(2);
+                Step("Delete violation 2", () => s_host.Raise("DeleteViolatedCode"));
+                Rows("grdViolatedCode");
+                Console.WriteLine("   parent delegate calls: " + string.Join(", ", viewer.Calls));
+
+                Console.WriteLine("== Code violations of inspection 1, seen from its inspection viewer");
+                AppletDelegate inspectionViewer = new AppletDelegate("CASEINSPECTIONVIEWER");
+                inspectionViewer.Properties["BaseAccessPath"] = "CDR/Code Enforcement/Case/View Case/";
+                inspectionViewer.Properties["AccessType"] = "InfoViewer";
+                s_host = new AppletHost(strWebRoot, user);
+                Step("Open the grid of inspection 1", () => { s_host.StartContained<ViolatedCodeGridApplet>(inspectionViewer, 1); return Result.Success; });
+                Step("Record Code Violations", () => s_host.Raise("AddViolatedCode"));
+                s_host.Grid("gdSearch").PostSelected("ZN-100");
+                Post("ebLocation", "Garage");
+                Step("Save & Close", () => s_host.Raise("OnClickRecordCodeViolationSaveAndClose"));
+                Rows("grdViolatedCode");
+                Console.WriteLine("   parent delegate calls: " + string.Join(", ", inspectionViewer.Calls));
+
+                Console.WriteLine("== ViolatedCodePopup.aspx rendered through ASP.NET");
+                Console.WriteLine(PageHost.Create(strWebRoot).Render("ViolatedCodePopup.aspx"));
             }
         }
 

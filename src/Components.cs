@@ -106,8 +106,8 @@ namespace Welririx.CDR.CodeEnforcement
                         CaseInfoStatus.Code = strNextStatus;
                         res = Update();
                     }
-                    else
-                        res += resRule;
+                    else if (!resRule.IsSuccess)
+                        res = resRule;
                 }
             }
             catch (Exception e)

@@ -175,6 +175,27 @@ namespace Welririx.CDR.CodeEnforcement.Tests
         }
 
         [Fact]
+        public void ViolationsRecordedFromAnInspectionOrReviewBelongToItAndItsCase()
+        {
+            foreach (string strViewer in new[] { "CASEINSPECTIONRECORDRESULT", "CASEREVIEWRECORDRESULT" })
+            {
+                using (TestSite site = FullRights())
+                {
+                    AppletDelegate parent = Viewer(strViewer);
+                    site.Host.StartContained<ViolatedCodeGridApplet>(parent, 1);
+                    site.Host.Raise("AddViolatedCode");
+                    site.Host.Grid("gdSearch").PostSelected("ZN-1");
+                    site.Host.Raise("OnClickRecordCodeViolationSaveAndClose");
+                    Assert.Equal(strViewer.Contains("INSPECTION") ? "1||1" : "1|1|", site.Scalar(
+                        "SELECT \"Case\" || '|' || IFNULL(ReviewKey, '') || '|' || IFNULL(Inspection, '') FROM ViolatedCode WHERE CaseInspectionCodeViolationKey = 4"));
+                    Assert.Equal(strViewer.Contains("INSPECTION") ? "2,4" : "3,4", Keys(site.Host.Grid("grdViolatedCode")));
+                    Assert.Equal("ReloadCaseCodeViolationsGrid", parent.Calls.Last());
+                    Assert.Equal("VIOLATION", Status(site, 1));
+                }
+            }
+        }
+
+        [Fact]
         public void CaseWithoutAMatchingRuleKeepsItsStatus()
         {
             using (TestSite site = FullRights())
