@@ -41,7 +41,7 @@ namespace Welririx.CDR.CodeEnforcement.Example
                 s_host = new AppletHost(strWebRoot, user);
 
                 Console.WriteLine("== Code violation group manager");
-                Step("Open the manager", () => { s_host.Start<CaseCodeViolationManagerApplet>(); return Result.Success; });
+                Step("Open the manager", () => s_host.Start<CaseCodeViolationManagerApplet>());
                 Step("Add group ZN", () => s_host.Raise("OnCreateCVGroup"));
                 Post("ebCvGroupCode", "ZN");
                 Post("ebCvGroupDescription", "Zoning");
@@ -98,11 +98,9 @@ namespace Welririx.CDR.CodeEnforcement.Example
                 foreach (string strAction in new[] { "Add", "Update", "Delete", "View" })
                     foreach (string strStatus in new[] { "OPEN", "VIOLATION" })
                         user.Grant("CDR/Code Enforcement/Status Codes/Case/View Case/View Code Violations/" + strAction + "/Status/" + strStatus);
-                AppletDelegate viewer = new AppletDelegate("CASEVIEWER");
-                viewer.Properties["BaseAccessPath"] = "CDR/Code Enforcement/Case/View Case/";
-                viewer.Properties["AccessType"] = "InfoViewer";
+                AppletDelegate viewer = Viewer("CASEVIEWER");
                 s_host = new AppletHost(strWebRoot, user);
-                Step("Open the grid of case 1", () => { s_host.StartContained<ViolatedCodeGridApplet>(viewer, 1); return Result.Success; });
+                Step("Open the grid of case 1", () => s_host.StartContained<ViolatedCodeGridApplet>(viewer, 1));
                 Step("Record Code Violations", () => s_host.Raise("AddViolatedCode"));
                 Rows("gdSearch");
                 Post("ebCodeViol", "ZN-?%");
@@ -141,11 +139,9 @@ namespace Welririx.CDR.CodeEnforcement.Example
                 Console.WriteLine("   parent delegate calls: " + string.Join(", ", viewer.Calls));
 
                 Console.WriteLine("== Code violations of inspection 1, seen from its inspection viewer");
-                AppletDelegate inspectionViewer = new AppletDelegate("CASEINSPECTIONVIEWER");
-                inspectionViewer.Properties["BaseAccessPath"] = "CDR/Code Enforcement/Case/View Case/";
-                inspectionViewer.Properties["AccessType"] = "InfoViewer";
+                AppletDelegate inspectionViewer = Viewer("CASEINSPECTIONVIEWER");
                 s_host = new AppletHost(strWebRoot, user);
-                Step("Open the grid of inspection 1", () => { s_host.StartContained<ViolatedCodeGridApplet>(inspectionViewer, 1); return Result.Success; });
+                Step("Open the grid of inspection 1", () => s_host.StartContained<ViolatedCodeGridApplet>(inspectionViewer, 1));
                 Step("Record Code Violations", () => s_host.Raise("AddViolatedCode"));
                 s_host.Grid("gdSearch").PostSelected("ZN-100");
                 Post("ebLocation", "Garage");
@@ -162,6 +158,15 @@ namespace Welririx.CDR.CodeEnforcement.Example
         {
             s_host.Post(strControl, value);
             Console.WriteLine("   post " + strControl + " = " + value);
+        }
+
+        /// <summary>The delegate of a viewer of the case that hosts the code violation grid.</summary>
+        private static AppletDelegate Viewer(string strAppletId)
+        {
+            AppletDelegate viewer = new AppletDelegate(strAppletId);
+            viewer.Properties["BaseAccessPath"] = "CDR/Code Enforcement/Case/View Case/";
+            viewer.Properties["AccessType"] = "InfoViewer";
+            return viewer;
         }
 
         /// <summary>Prints the rows that a grid shows.</summary>

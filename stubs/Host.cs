@@ -44,19 +44,17 @@ namespace Welririx.UI.Web
         }
 
         /// <summary>Starts an applet with InitView, or InitView(args) when args are given.</summary>
-        public T Start<T>(object args = null) where T : VisualApplet, new()
+        public Result Start<T>(object args = null) where T : VisualApplet, new()
         {
             T applet = new T();
-            Start(applet, () => args == null ? applet.InitView() : applet.InitView(args));
-            return applet;
+            return Start(applet, () => args == null ? applet.InitView() : applet.InitView(args));
         }
 
         /// <summary>Starts a contained applet inside a host applet, with InitViewEx.</summary>
-        public T StartContained<T>(AppletDelegate parent, object key) where T : ContainedVisualApplet, new()
+        public Result StartContained<T>(AppletDelegate parent, object key) where T : ContainedVisualApplet, new()
         {
             T applet = new T { ParentDelegate = parent };
-            Start(applet, () => applet.InitViewEx(key, new UserControlContainer { ID = "ucc" + typeof(T).Name }));
-            return applet;
+            return Start(applet, () => applet.InitViewEx(key, new UserControlContainer { ID = "ucc" + typeof(T).Name }));
         }
 
         public void Post(string strControl, object value)

@@ -5,10 +5,10 @@ namespace Welririx.CDR.CodeEnforcement.Tests
 {
     public class ManagerGroupTests
     {
-        private static CaseCodeViolationManagerApplet OpenManager(TestSite site)
+        private static void OpenManager(TestSite site)
         {
             site.Db.Execute("INSERT INTO CodeViolationGroup (Code, Description) VALUES ('A1', 'Zoning'), ('B2', NULL)");
-            return site.Host.Start<CaseCodeViolationManagerApplet>();
+            Assert.True(site.Host.Start<CaseCodeViolationManagerApplet>().IsSuccess);
         }
 
         private static void Raise(TestSite site, string strNode, string strEvent)

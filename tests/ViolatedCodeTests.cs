@@ -64,7 +64,8 @@ namespace Welririx.CDR.CodeEnforcement.Tests
             using (TestSite site = FullRights())
             {
                 AppletDelegate parent = Viewer("CASEVIEWER");
-                ViolatedCodeGridApplet applet = site.Host.StartContained<ViolatedCodeGridApplet>(parent, 1);
+                site.Host.StartContained<ViolatedCodeGridApplet>(parent, 1);
+                VisualApplet applet = site.Host.Current;
                 GridState grid = site.Host.Grid("grdViolatedCode");
                 Assert.Equal("1,2,3", Keys(grid));
                 Assert.True(grid.CanAdd && grid.CanEdit && grid.CanDelete);
@@ -75,7 +76,8 @@ namespace Welririx.CDR.CodeEnforcement.Tests
             using (TestSite site = FullRights())
             {
                 AppletDelegate parent = Viewer("CASEINSPECTIONVIEWER");
-                ViolatedCodeGridApplet applet = site.Host.StartContained<ViolatedCodeGridApplet>(parent, 1);
+                site.Host.StartContained<ViolatedCodeGridApplet>(parent, 1);
+                VisualApplet applet = site.Host.Current;
                 Assert.Equal("2", Keys(site.Host.Grid("grdViolatedCode")));
                 Grid grid = (Grid)applet.FindControl("grdViolatedCode");
                 Assert.True(grid.Columns.Single(c => c.ID == "gcReviewKey").HideAlways);
@@ -85,7 +87,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
             }
             using (TestSite site = NewSite(m_BASE + "Add", m_STATUS + "Add/Status/VIOLATION"))
             {
-                ViolatedCodeGridApplet applet = site.Host.StartContained<ViolatedCodeGridApplet>(Viewer("CASEREVIEWVIEWER"), 1);
+                site.Host.StartContained<ViolatedCodeGridApplet>(Viewer("CASEREVIEWVIEWER"), 1);
                 GridState grid = site.Host.Grid("grdViolatedCode");
                 Assert.Equal("3", Keys(grid));
                 Assert.False(grid.CanAdd || grid.CanEdit || grid.CanDelete);
