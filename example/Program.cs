@@ -31,12 +31,12 @@ namespace Welririx.CDR.CodeEnforcement.Example
             using (s_db = new DatabaseProvider(strDbPath))
             {
                 s_db.RunScript(File.ReadAllText(Path.Combine(strWebRoot, "CodeEnforcement.sql")));
-                s_db.Execute("INSERT INTO StatusCode (Code, Description) VALUES ('OPEN', 'Open'), ('VIOLATION', 'Violation found'), ('CORRECTED', 'Corrected')");
+                s_db.Execute("INSERT INTO StatusCode (Code, Description) VALUES (@p0, @p1), (@p2, @p3), (@p4, @p5)", "OPEN", "Open", "VIOLATION", "Violation found", "CORRECTED", "Corrected");
                 s_db.Execute("INSERT INTO CaseType (CaseType) VALUES (@p0)", "Housing");
-                s_db.Execute("INSERT INTO \"Case\" (CaseType, CaseInfoStatus) VALUES (1, 'OPEN')");
-                s_db.Execute("INSERT INTO Inspection (\"Case\") VALUES (1)");
-                s_db.Execute("INSERT INTO Review (\"Case\") VALUES (1)");
-                s_db.Execute("INSERT INTO CaseStatusRule (CaseType, Status, NextStatus) VALUES (1, 'OPEN', 'VIOLATION')");
+                s_db.Execute("INSERT INTO \"Case\" (CaseType, CaseInfoStatus) VALUES (@p0, @p1)", 1, "OPEN");
+                s_db.Execute("INSERT INTO Inspection (\"Case\") VALUES (@p0)", 1);
+                s_db.Execute("INSERT INTO Review (\"Case\") VALUES (@p0)", 1);
+                s_db.Execute("INSERT INTO CaseStatusRule (CaseType, Status, NextStatus) VALUES (@p0, @p1, @p2)", 1, "OPEN", "VIOLATION");
                 User user = new User(s_db).Grant(17452);
                 s_host = new AppletHost(strWebRoot, user);
 
@@ -111,7 +111,7 @@ namespace Welririx.CDR.CodeEnforcement.Example
                 Post("ebStatus", "OPEN");
                 Step("Save ZN-100", () => s_host.Raise("SaveViolatedCode"));
                 Rows("gdCodeViolation");
-                Console.WriteLine("   case 1 status: " + s_db.Scalar("SELECT CaseInfoStatus FROM \"Case\" WHERE CaseKey = 1"));
+                Console.WriteLine("   case 1 status: " + s_db.Scalar("SELECT CaseInfoStatus FROM \"Case\" WHERE CaseKey = @p0", 1));
                 s_host.Grid("gdSearch").PostSelected();
                 Step("Save & Close with no row selected", () => s_host.Raise("OnClickRecordCodeViolationSaveAndClose"));
                 Step("Close", () => s_host.Raise("OnCloseCondition"));

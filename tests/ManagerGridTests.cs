@@ -11,10 +11,10 @@ namespace Welririx.CDR.CodeEnforcement.Tests
         private static TestSite OpenManager()
         {
             TestSite site = new TestSite(17452);
-            site.Db.Execute("INSERT INTO CodeViolationGroup (Code, Description) VALUES ('A1', 'Zoning'), ('B2', 'Fire')");
-            site.Db.Execute("INSERT INTO CodeViolation (Code, CodeViolationGroup, Description) VALUES ('V1', 'A1', 'Fence too high')");
-            site.Db.Execute("INSERT INTO CaseType (CaseType) VALUES ('Housing'), ('Commercial')");
-            site.Db.Execute("INSERT INTO CaseTypeCodeViolationGroup (CaseType, CodeViolationGroup) VALUES (1, 'A1')");
+            site.Db.Execute("INSERT INTO CodeViolationGroup (Code, Description) VALUES (@p0, @p1), (@p2, @p3)", "A1", "Zoning", "B2", "Fire");
+            site.Db.Execute("INSERT INTO CodeViolation (Code, CodeViolationGroup, Description) VALUES (@p0, @p1, @p2)", "V1", "A1", "Fence too high");
+            site.Db.Execute("INSERT INTO CaseType (CaseType) VALUES (@p0), (@p1)", "Housing", "Commercial");
+            site.Db.Execute("INSERT INTO CaseTypeCodeViolationGroup (CaseType, CodeViolationGroup) VALUES (@p0, @p1)", 1, "A1");
             site.Host.Start<CaseCodeViolationManagerApplet>();
             return site;
         }
@@ -69,18 +69,18 @@ namespace Welririx.CDR.CodeEnforcement.Tests
                 grid.PostAdded(Row("gcCode", "F2", "gcDescription", new string('x', 301)));
                 site.Host.SaveGrid("grCVTypes");
                 Assert.EndsWith("ValidationMsg(grCVTypes!gcDescription, Length is greater than max 300 allowed.)", site.Commands());
-                Assert.Equal(0L, site.Scalar("SELECT COUNT(*) FROM CodeViolation WHERE CodeViolationGroup = 'B2'"));
+                Assert.Equal(0L, site.Scalar("SELECT COUNT(*) FROM CodeViolation WHERE CodeViolationGroup = @p0", "B2"));
 
                 grid.PostAdded(Row("gcCode", "F3"));
                 grid.PostAdded(Row("gcCode", "V1"));
                 site.Host.SaveGrid("grCVTypes");
                 Assert.EndsWith("ValidationMsg(grCVTypes!gcCode, Could not add code violation V1 because it already exists.)", site.Commands());
-                Assert.Equal(0L, site.Scalar("SELECT COUNT(*) FROM CodeViolation WHERE CodeViolationGroup = 'B2'"));
+                Assert.Equal(0L, site.Scalar("SELECT COUNT(*) FROM CodeViolation WHERE CodeViolationGroup = @p0", "B2"));
 
                 grid.PostAdded(Row("gcCode", "F1", "gcDescription", "Blocked exit", "gcBookYear", "2024"));
                 grid.PostAdded(Row("gcCode", "F2"));
                 site.Host.SaveGrid("grCVTypes");
-                Assert.Equal("B2", site.Scalar("SELECT CodeViolationGroup FROM CodeViolation WHERE Code = 'F1' AND BookYear = '2024'"));
+                Assert.Equal("B2", site.Scalar("SELECT CodeViolationGroup FROM CodeViolation WHERE Code = @p0 AND BookYear = @p1", "F1", "2024"));
                 Assert.Equal("F1,F2", Cells(grid, "gcCode"));
             }
         }
@@ -93,7 +93,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
                 OpenNode(site, "VCAT_A1");
                 site.Host.Grid("grCVTypes").PostUpdated("V1", Row("gcCodeSection", "12.4", "gcDescription", "Fence over 6 ft"));
                 site.Host.SaveGrid("grCVTypes");
-                Assert.Equal("12.4|Fence over 6 ft|A1", site.Scalar("SELECT CodeSection || '|' || Description || '|' || CodeViolationGroup FROM CodeViolation WHERE Code = 'V1'"));
+                Assert.Equal("12.4|Fence over 6 ft|A1", site.Scalar("SELECT CodeSection || '|' || Description || '|' || CodeViolationGroup FROM CodeViolation WHERE Code = @p0", "V1"));
             }
         }
 
@@ -102,8 +102,8 @@ namespace Welririx.CDR.CodeEnforcement.Tests
         {
             using (TestSite site = OpenManager())
             {
-                site.Db.Execute("INSERT INTO CodeViolation (Code, CodeViolationGroup) VALUES ('V2', 'A1')");
-                site.Db.Execute("INSERT INTO ViolatedCode (ViolationCode) VALUES ('V1')");
+                site.Db.Execute("INSERT INTO CodeViolation (Code, CodeViolationGroup) VALUES (@p0, @p1)", "V2", "A1");
+                site.Db.Execute("INSERT INTO ViolatedCode (ViolationCode) VALUES (@p0)", "V1");
                 OpenNode(site, "VCAT_A1");
 
                 site.Host.Grid("grCVTypes").PostDeleted("V1");
@@ -135,7 +135,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
                 grid.PostAdded(Row("gcCaseType", " Commercial ", "gcEffectiveDate", "2026-01-01"));
                 site.Host.Raise("OnCreateCaseType");
                 Assert.Equal("Housing,Commercial", Cells(grid, "gcCaseType"));
-                Assert.Equal("2026-01-01 00:00:00", site.Scalar("SELECT EffectiveDate || '' FROM CaseTypeCodeViolationGroup WHERE CaseType = 2 AND CodeViolationGroup = 'A1'"));
+                Assert.Equal("2026-01-01 00:00:00", site.Scalar("SELECT EffectiveDate || '' FROM CaseTypeCodeViolationGroup WHERE CaseType = @p0 AND CodeViolationGroup = @p1", 2, "A1"));
             }
         }
 
@@ -144,8 +144,8 @@ namespace Welririx.CDR.CodeEnforcement.Tests
         {
             using (TestSite site = OpenManager())
             {
-                site.Db.Execute("INSERT INTO CaseType (CaseType) VALUES ('Farm')");
-                site.Db.Execute("INSERT INTO CaseTypeCodeViolationGroup (CaseType, CodeViolationGroup) VALUES (2, 'A1')");
+                site.Db.Execute("INSERT INTO CaseType (CaseType) VALUES (@p0)", "Farm");
+                site.Db.Execute("INSERT INTO CaseTypeCodeViolationGroup (CaseType, CodeViolationGroup) VALUES (@p0, @p1)", 2, "A1");
                 OpenNode(site, "CCAT_A1");
                 GridState grid = site.Host.Grid("grCaseTypes");
 
@@ -161,7 +161,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
                 grid.PostUpdated(1, Row("gcCaseType", "Farm"));
                 site.Host.Raise("OnUpdateCaseType");
                 Assert.Equal("Farm,Commercial", Cells(grid, "gcCaseType"));
-                Assert.Equal("3|2027-01-01 00:00:00", site.Scalar("SELECT CaseType || '|' || ExpireDate FROM CaseTypeCodeViolationGroup WHERE CaseTypeCodeViolationGroupKey = 1"));
+                Assert.Equal("3|2027-01-01 00:00:00", site.Scalar("SELECT CaseType || '|' || ExpireDate FROM CaseTypeCodeViolationGroup WHERE CaseTypeCodeViolationGroupKey = @p0", 1));
             }
         }
 

@@ -7,7 +7,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
     {
         private static void OpenManager(TestSite site)
         {
-            site.Db.Execute("INSERT INTO CodeViolationGroup (Code, Description) VALUES ('A1', 'Zoning'), ('B2', NULL)");
+            site.Db.Execute("INSERT INTO CodeViolationGroup (Code, Description) VALUES (@p0, @p1), (@p2, NULL)", "A1", "Zoning", "B2");
             Assert.True(site.Host.Start<CaseCodeViolationManagerApplet>().IsSuccess);
         }
 
@@ -76,7 +76,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
                 site.Host.Post("ebCvGroupDescription", "Fire");
                 nFrom = site.Host.Commands.Count;
                 site.Host.Raise("OnSaveCVGroup");
-                Assert.Equal("Fire", site.Scalar("SELECT Description FROM CodeViolationGroup WHERE Code = 'C3'"));
+                Assert.Equal("Fire", site.Scalar("SELECT Description FROM CodeViolationGroup WHERE Code = @p0", "C3"));
                 Assert.StartsWith("CloseModalView(SaveCVGroup)\nResetNode(trCodeViolationTree, Root)", site.Commands(nFrom));
                 Assert.Contains("GROUP_C3, C3 - Fire", site.Commands(nFrom));
             }
@@ -97,7 +97,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
 
                 site.Host.Post("ebCvGroupDescription", "Zoning and land use");
                 site.Host.Raise("OnSaveCVGroup");
-                Assert.Equal("Zoning and land use", site.Scalar("SELECT Description FROM CodeViolationGroup WHERE Code = 'A1'"));
+                Assert.Equal("Zoning and land use", site.Scalar("SELECT Description FROM CodeViolationGroup WHERE Code = @p0", "A1"));
             }
         }
 
@@ -107,10 +107,10 @@ namespace Welririx.CDR.CodeEnforcement.Tests
             using (TestSite site = new TestSite())
             {
                 OpenManager(site);
-                site.Db.Execute("INSERT INTO CodeViolationGroup (Code) VALUES ('C3')");
-                site.Db.Execute("INSERT INTO CodeViolation (Code, CodeViolationGroup) VALUES ('V1', 'A1')");
-                site.Db.Execute("INSERT INTO CaseType (CaseType) VALUES ('Housing')");
-                site.Db.Execute("INSERT INTO CaseTypeCodeViolationGroup (CaseType, CodeViolationGroup) VALUES (1, 'B2')");
+                site.Db.Execute("INSERT INTO CodeViolationGroup (Code) VALUES (@p0)", "C3");
+                site.Db.Execute("INSERT INTO CodeViolation (Code, CodeViolationGroup) VALUES (@p0, @p1)", "V1", "A1");
+                site.Db.Execute("INSERT INTO CaseType (CaseType) VALUES (@p0)", "Housing");
+                site.Db.Execute("INSERT INTO CaseTypeCodeViolationGroup (CaseType, CodeViolationGroup) VALUES (@p0, @p1)", 1, "B2");
 
                 foreach (string strCode in new[] { "A1", "B2" })
                 {
@@ -121,7 +121,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
                 }
 
                 Raise(site, "GROUP_C3", "OnDeleteCVGroup");
-                Assert.Equal(0L, site.Scalar("SELECT COUNT(*) FROM CodeViolationGroup WHERE Code = 'C3'"));
+                Assert.Equal(0L, site.Scalar("SELECT COUNT(*) FROM CodeViolationGroup WHERE Code = @p0", "C3"));
             }
         }
     }

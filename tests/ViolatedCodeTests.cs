@@ -19,18 +19,18 @@ namespace Welririx.CDR.CodeEnforcement.Tests
         private static TestSite NewSite(params object[] rights)
         {
             TestSite site = new TestSite(rights);
-            site.Db.Execute("INSERT INTO StatusCode (Code) VALUES ('OPEN'), ('VIOLATION'), ('CORRECTED')");
-            site.Db.Execute("INSERT INTO CaseType (CaseType) VALUES ('Housing'), ('Commercial')");
-            site.Db.Execute("INSERT INTO \"Case\" (CaseType, CaseInfoStatus) VALUES (1, 'OPEN'), (2, 'OPEN')");
-            site.Db.Execute("INSERT INTO Inspection (\"Case\") VALUES (1)");
-            site.Db.Execute("INSERT INTO Review (\"Case\") VALUES (1)");
-            site.Db.Execute("INSERT INTO CaseStatusRule (CaseType, Status, NextStatus) VALUES (1, 'OPEN', 'VIOLATION')");
-            site.Db.Execute("INSERT INTO CodeViolationGroup (Code) VALUES ('ZN'), ('FR')");
-            site.Db.Execute("INSERT INTO CaseTypeCodeViolationGroup (CaseType, CodeViolationGroup) VALUES (1, 'ZN'), (2, 'FR')");
+            site.Db.Execute("INSERT INTO StatusCode (Code) VALUES (@p0), (@p1), (@p2)", "OPEN", "VIOLATION", "CORRECTED");
+            site.Db.Execute("INSERT INTO CaseType (CaseType) VALUES (@p0), (@p1)", "Housing", "Commercial");
+            site.Db.Execute("INSERT INTO \"Case\" (CaseType, CaseInfoStatus) VALUES (@p0, @p1), (@p2, @p3)", 1, "OPEN", 2, "OPEN");
+            site.Db.Execute("INSERT INTO Inspection (\"Case\") VALUES (@p0)", 1);
+            site.Db.Execute("INSERT INTO Review (\"Case\") VALUES (@p0)", 1);
+            site.Db.Execute("INSERT INTO CaseStatusRule (CaseType, Status, NextStatus) VALUES (@p0, @p1, @p2)", 1, "OPEN", "VIOLATION");
+            site.Db.Execute("INSERT INTO CodeViolationGroup (Code) VALUES (@p0), (@p1)", "ZN", "FR");
+            site.Db.Execute("INSERT INTO CaseTypeCodeViolationGroup (CaseType, CodeViolationGroup) VALUES (@p0, @p1), (@p2, @p3)", 1, "ZN", 2, "FR");
             site.Db.Execute("INSERT INTO CodeViolation (Code, CodeViolationGroup, Description, ExpireDate) VALUES "
-                + "('ZN-1', 'ZN', 'Fence', NULL), ('ZN-2', 'ZN', 'Shed', '2001-01-01 00:00:00'), ('FR-1', 'FR', 'Exit', NULL)");
+                + "(@p0, @p1, @p2, NULL), (@p3, @p4, @p5, @p6), (@p7, @p8, @p9, NULL)", "ZN-1", "ZN", "Fence", "ZN-2", "ZN", "Shed", "2001-01-01 00:00:00", "FR-1", "FR", "Exit");
             site.Db.Execute("INSERT INTO ViolatedCode (\"Case\", Inspection, ReviewKey, ViolationCode, Comments) VALUES "
-                + "(1, NULL, NULL, 'ZN-1', 'Seen<br><br>Told'), (1, 1, NULL, 'ZN-1', NULL), (1, NULL, 1, 'ZN-2', NULL)");
+                + "(@p0, NULL, NULL, @p1, @p2), (@p3, @p4, NULL, @p5, NULL), (@p6, NULL, @p7, @p8, NULL)", 1, "ZN-1", "Seen<br><br>Told", 1, 1, "ZN-1", 1, 1, "ZN-2");
             return site;
         }
 
@@ -100,9 +100,9 @@ namespace Welririx.CDR.CodeEnforcement.Tests
         {
             using (TestSite site = FullRights())
             {
-                site.Db.Execute("INSERT INTO ViolatedCode (\"Case\", ViolationCode) VALUES (2, 'FR-1')");
+                site.Db.Execute("INSERT INTO ViolatedCode (\"Case\", ViolationCode) VALUES (@p0, @p1)", 2, "FR-1");
                 site.Host.StartContained<ViolatedCodeGridApplet>(Viewer("CASEVIEWER"), 1);
-                site.Db.Execute("UPDATE \"Case\" SET CaseInfoStatus = 'VIOLATION' WHERE CaseKey = 2");
+                site.Db.Execute("UPDATE \"Case\" SET CaseInfoStatus = @p0 WHERE CaseKey = @p1", "VIOLATION", 2);
                 site.Host.LoadKey(2);
                 GridState grid = site.Host.Grid("grdViolatedCode");
                 Assert.Equal("4", Keys(grid));
@@ -163,7 +163,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
                 site.Host.Post("ebStatus", "OPEN");
                 site.Host.Raise("SaveViolatedCode");
                 Assert.Equal("ZN-1|Backyard|OPEN,ZN-2|Backyard|OPEN", string.Join(",", site.Db.Query(
-                    "SELECT ViolationCode || '|' || Location || '|' || ViolationStatus FROM ViolatedCode WHERE CaseInspectionCodeViolationKey > 3", new object[0])
+                    "SELECT ViolationCode || '|' || Location || '|' || ViolationStatus FROM ViolatedCode WHERE CaseInspectionCodeViolationKey > @p0", new object[] { 3 })
                     .Rows.Cast<System.Data.DataRow>().Select(r => r[0])));
                 Assert.Equal("0,1", Keys(site.Host.Grid("gdCodeViolation")));
                 Assert.Equal("ZN-2", site.Host.Grid("gdCodeViolation").Rows[1].Cells["gcSavedCodeViol"].Value);
@@ -189,7 +189,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
                     site.Host.Grid("gdSearch").PostSelected("ZN-1");
                     site.Host.Raise("OnClickRecordCodeViolationSaveAndClose");
                     Assert.Equal(strViewer.Contains("INSPECTION") ? "1||1" : "1|1|", site.Scalar(
-                        "SELECT \"Case\" || '|' || IFNULL(ReviewKey, '') || '|' || IFNULL(Inspection, '') FROM ViolatedCode WHERE CaseInspectionCodeViolationKey = 4"));
+                        "SELECT \"Case\" || '|' || IFNULL(ReviewKey, '') || '|' || IFNULL(Inspection, '') FROM ViolatedCode WHERE CaseInspectionCodeViolationKey = @p0", 4));
                     Assert.Equal(strViewer.Contains("INSPECTION") ? "2,4" : "3,4", Keys(site.Host.Grid("grdViolatedCode")));
                     Assert.Equal("ReloadCaseCodeViolationsGrid", parent.Calls.Last());
                     Assert.Equal("VIOLATION", Status(site, 1));
@@ -206,7 +206,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
                 site.Host.Raise("AddViolatedCode");
                 site.Host.Grid("gdSearch").PostSelected("FR-1");
                 site.Host.Raise("OnClickRecordCodeViolationSaveAndClose");
-                Assert.Equal(1L, site.Scalar("SELECT COUNT(*) FROM ViolatedCode WHERE \"Case\" = 2"));
+                Assert.Equal(1L, site.Scalar("SELECT COUNT(*) FROM ViolatedCode WHERE \"Case\" = @p0", 2));
                 Assert.Equal("OPEN", Status(site, 2));
             }
         }
@@ -217,7 +217,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
             using (TestSite site = FullRights())
             {
                 site.Host.StartContained<ViolatedCodeGridApplet>(Viewer("CASEVIEWER"), 1);
-                site.Db.Execute("UPDATE ViolatedCode SET Location = 'Front' WHERE CaseInspectionCodeViolationKey = 2");
+                site.Db.Execute("UPDATE ViolatedCode SET Location = @p0 WHERE CaseInspectionCodeViolationKey = @p1", "Front", 2);
                 site.Host.Raise("EditViolatedCode", 2);
                 Assert.Contains("OpenModalWindow(/ViolatedCodePopup.aspx, Edit Code Violation)", site.Commands());
                 Assert.Equal("ZN-1", site.Host.Value("EditBox1"));
@@ -225,7 +225,7 @@ namespace Welririx.CDR.CodeEnforcement.Tests
 
                 site.Host.Post("EditBox2", "Side yard");
                 site.Host.Raise("SaveViolatedCode");
-                Assert.Equal("Side yard", site.Scalar("SELECT Location FROM ViolatedCode WHERE CaseInspectionCodeViolationKey = 2"));
+                Assert.Equal("Side yard", site.Scalar("SELECT Location FROM ViolatedCode WHERE CaseInspectionCodeViolationKey = @p0", 2));
                 Assert.IsType<ViolatedCodeGridApplet>(site.Host.Current);
                 Assert.Equal("Side yard", site.Host.Grid("grdViolatedCode").Rows[1].Cells["gcLocation"].Value);
             }
