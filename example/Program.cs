@@ -32,7 +32,7 @@ namespace Welririx.CDR.CodeEnforcement.Example
             {
                 s_db.RunScript(File.ReadAllText(Path.Combine(strWebRoot, "CodeEnforcement.sql")));
                 s_db.Execute("INSERT INTO StatusCode (Code, Description) VALUES (@p0, @p1), (@p2, @p3), (@p4, @p5)", "OPEN", "Open", "VIOLATION", "Violation found", "CORRECTED", "Corrected");
-                s_db.Execute("INSERT INTO CaseType (CaseType) VALUES (@p0)", "Housing");
+                s_db.Execute("INSERT INTO CaseType (CaseType) VALUES (@p0), (@p1)", "Housing", "Commercial");
                 s_db.Execute("INSERT INTO \"Case\" (CaseType, CaseInfoStatus) VALUES (@p0, @p1)", 1, "OPEN");
                 s_db.Execute("INSERT INTO Inspection (\"Case\") VALUES (@p0)", 1);
                 s_db.Execute("INSERT INTO Review (\"Case\") VALUES (@p0)", 1);
@@ -88,9 +88,15 @@ namespace Welririx.CDR.CodeEnforcement.Example
                 Step("Link case type Housing again", () => s_host.Raise("OnCreateCaseType"));
                 s_host.Grid("grCaseTypes").PostAdded(new Hashtable { { "gcCaseType", "Farm" } });
                 Step("Link case type Farm", () => s_host.Raise("OnCreateCaseType"));
-                s_host.Grid("grCaseTypes").PostUpdated(1, new Hashtable { { "gcEffectiveDate", "2021-01-01" } });
-                Step("Re-link Housing from 2021", () => s_host.Raise("OnUpdateCaseType"));
+                s_host.Grid("grCaseTypes").PostUpdated(1, new Hashtable { { "gcCaseType", "Commercial" } });
+                Step("Re-link link 1 to Commercial", () => s_host.Raise("OnUpdateCaseType"));
+                s_host.Grid("grCaseTypes").PostAdded(new Hashtable { { "gcCaseType", "Housing" }, { "gcEffectiveDate", "2021-01-01" } });
+                Step("Link case type Housing from 2021", () => s_host.Raise("OnCreateCaseType"));
+                s_host.Grid("grCaseTypes").PostUpdated(1, new Hashtable { { "gcCaseType", "Housing" } });
+                Step("Re-link link 1 to Housing", () => s_host.Raise("OnUpdateCaseType"));
                 Rows("grCaseTypes");
+                Post("trCodeViolationTree", new TreeSelectionState("GROUP_ZN"));
+                Step("Close the grid on group ZN", () => s_host.Raise("LoadGrid"));
 
                 Console.WriteLine("== Code violations of case 1, seen from its case viewer");
                 foreach (string strAction in new[] { "Add", "Update", "Delete", "View Code Violations" })
