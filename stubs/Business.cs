@@ -376,8 +376,6 @@ namespace Welririx.Core.Business
             return Result.Success;
         }
 
-        public int Count { get { return m_items.Count; } }
-
         public IEnumerator GetEnumerator()
         {
             return m_items.GetEnumerator();

@@ -148,7 +148,7 @@ namespace Welririx.Core.Data
         }
     }
 
-    public enum ComparisonOperator { Equal, NotEqual, Like, IsNull, IsNotNull, LessThan, LessThanOrEqual, GreaterThan, GreaterThanOrEqual }
+    public enum ComparisonOperator { Equal, Like, IsNull, IsNotNull, LessThanOrEqual, GreaterThanOrEqual }
 
     public enum Concatinator { And, Or }
 
@@ -270,7 +270,7 @@ namespace Welririx.Core.Data
                 case ComparisonOperator.IsNull: return strColumn + " IS NULL";
                 case ComparisonOperator.IsNotNull: return strColumn + " IS NOT NULL";
             }
-            string[] sql = { "=", "<>", "LIKE", "", "", "<", "<=", ">", ">=" };
+            string[] sql = { "=", "LIKE", "", "", "<=", ">=" };
             Parameters.Add(op.Value);
             return strColumn + " " + sql[(int)op.Operator] + " @p" + (Parameters.Count - 1);
         }

@@ -111,13 +111,8 @@ namespace Welririx.UI.Web
         public string Render(string strPage)
         {
             StringWriter writer = new StringWriter();
-            HttpRuntimeProcess(new SimpleWorkerRequest(strPage, "", writer));
+            System.Web.HttpRuntime.ProcessRequest(new SimpleWorkerRequest(strPage, "", writer));
             return writer.ToString();
-        }
-
-        private static void HttpRuntimeProcess(SimpleWorkerRequest request)
-        {
-            System.Web.HttpRuntime.ProcessRequest(request);
         }
     }
 }
