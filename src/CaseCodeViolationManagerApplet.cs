@@ -963,6 +963,7 @@ namespace Welririx.CDR.CodeEnforcement
                                             // The component is cleared after each add, so the next
                                             // row starts with no values left from this one.
                                             cvt.Clear();
+                                            if (!res.IsSuccess) break;
                                         }
                                     }
                                     else
@@ -1078,6 +1079,7 @@ namespace Welririx.CDR.CodeEnforcement
                                             {
                                                 res = cvt.Update();
                                                 cvt.Clear();
+                                                if (!res.IsSuccess) break;
                                             }
                                         }
                                         else
@@ -1093,7 +1095,7 @@ namespace Welririx.CDR.CodeEnforcement
                                     }
                                     else
                                     {
-                                        res = cvt.RollBackTransaction();
+                                        res += cvt.RollBackTransaction();
                                     }
 
                                     // The collection is reloaded whether or not the transaction
@@ -1437,6 +1439,7 @@ namespace Welririx.CDR.CodeEnforcement
                                     // The link is cleared after each row, so the next row starts
                                     // from an empty link.
                                     tg.Clear();                                    
+                                    if (!res.IsSuccess) break;
 
                                 }
                                 else
@@ -1453,7 +1456,7 @@ namespace Welririx.CDR.CodeEnforcement
                             }
                             else
                             {
-                                res = tg.RollBackTransaction();
+                                res += tg.RollBackTransaction();
                             }
 
                             // The collection is reloaded for the grid's group after commit or
@@ -1516,7 +1519,7 @@ namespace Welririx.CDR.CodeEnforcement
                             {
                                 string caseType = row.Cells["gcCaseType"].Value.ToString();
                                 tg.CaseTypeCodeViolationGroupKey = (int)row.Cells["gcKey"].Value;
-                                tg.Load();
+                                res = tg.Load();
 
                                 if (res.IsSuccess && !res.IsNoDataFound)
                                 {
@@ -1557,6 +1560,7 @@ namespace Welririx.CDR.CodeEnforcement
                                             OpenMessageBox("Unable to change Case Type. The Case Type " + row.Cells["gcCaseType"].Value + " already exists in this Code Violation Group.");
                                         }
                                         tg.Clear();
+                                        if (!res.IsSuccess) break;
                                     }
                                     else
                                     {
@@ -1576,7 +1580,7 @@ namespace Welririx.CDR.CodeEnforcement
                             }
                             else
                             {
-                                res = tg.RollBackTransaction();
+                                res += tg.RollBackTransaction();
                             }
 
                             tgc.Clear();

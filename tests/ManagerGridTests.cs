@@ -77,6 +77,13 @@ namespace Welririx.CDR.CodeEnforcement.Tests
                 Assert.EndsWith("ValidationMsg(grCVTypes!gcCode, Could not add code violation V1 because it already exists.)", site.Commands());
                 Assert.Equal(0L, site.Scalar("SELECT COUNT(*) FROM CodeViolation WHERE CodeViolationGroup = @p0", "B2"));
 
+                // The second " F5" is stored untrimmed and fails its add; F6 after it must not commit the batch.
+                grid.PostAdded(Row("gcCode", " F5"));
+                grid.PostAdded(Row("gcCode", " F5"));
+                grid.PostAdded(Row("gcCode", "F6"));
+                Assert.False(site.Host.SaveGrid("grCVTypes").IsSuccess);
+                Assert.Equal(0L, site.Scalar("SELECT COUNT(*) FROM CodeViolation WHERE CodeViolationGroup = @p0", "B2"));
+
                 grid.PostAdded(Row("gcCode", "F1", "gcDescription", "Blocked exit", "gcBookYear", "2024"));
                 grid.PostAdded(Row("gcCode", "F2"));
                 site.Host.SaveGrid("grCVTypes");
@@ -94,6 +101,11 @@ namespace Welririx.CDR.CodeEnforcement.Tests
                 site.Host.Grid("grCVTypes").PostUpdated("V1", Row("gcCodeSection", "12.4", "gcDescription", "Fence over 6 ft"));
                 site.Host.SaveGrid("grCVTypes");
                 Assert.Equal("12.4|Fence over 6 ft|A1", site.Scalar("SELECT CodeSection || '|' || Description || '|' || CodeViolationGroup FROM CodeViolation WHERE Code = @p0", "V1"));
+
+                // The rollback of a refused row keeps the row's result instead of reporting success.
+                site.Host.Grid("grCVTypes").PostUpdated("V1", Row("gcCode", "V7"));
+                Assert.True(site.Host.SaveGrid("grCVTypes").IsNoDataFound);
+                Assert.EndsWith("ValidationMsg(grCVTypes!gcCode, Could not update code violation V7 because it doesn't exists.)", site.Commands());
             }
         }
 
