@@ -107,13 +107,12 @@ namespace Welririx.CDR.CodeEnforcement
             }
             SaveStateValue("AssociatedType", strAssociatedType);
 
-            // The result of LoadCaseComponent is overwritten by base.InitViewEx, so a failure to
-            // load the case is not returned from here.
+            // A failure to load the case is returned together with the result of base.InitViewEx.
             result = LoadCaseComponent((int)key, strAssociatedType);
             // "AssociatedKey" is saved after the case load and before base.InitViewEx, because
             // InitialLoad, which is reached through the base, casts it straight to int.
             this.SaveStateValue("AssociatedKey", (int)key);
-            result = base.InitViewEx(key, ucc);
+            result += base.InitViewEx(key, ucc);
             return result;
         }
 		#endregion Protected Methods

@@ -658,9 +658,7 @@ namespace Welririx.CDR.CodeEnforcement
 
                             PriRes = ds.Init(schema, CurrentUser.GetProvider());
 
-                            // This tests res, not PriRes. A failed schema build or ds.Init
-                            // therefore still reaches the select.
-                            if (res.IsSuccess)
+                            if (PriRes.IsSuccess)
                             {
                                 Welririx.Core.Data.Paging.DataSetPager dsCVGroup = null;
                                 PriRes = ds.Select_AsSingleTable(dRetCollection, sbCaseTypeRestriction, null, ref dsCVGroup);
