@@ -221,7 +221,7 @@ namespace Welririx.CDR.CodeEnforcement
                         // code box stays editable.
                         if (tempView.Equals("CaseCodeViolationGroup.aspx"))
                         {
-                            IntialLoadCVGroup();                            
+                            InitialLoadCVGroup();                            
                         }
                     }
                 }
@@ -238,7 +238,7 @@ namespace Welririx.CDR.CodeEnforcement
         /// In update mode the group code box is disabled and made read only. The group was loaded
         /// by that code, and OnSaveCVGroup checks for duplicate codes only in add mode.
         /// </summary>
-        private void IntialLoadCVGroup()
+        private void InitialLoadCVGroup()
         {
             string addOrUpdate = (string)GetStateValue("AddOrUpdate");
 
@@ -296,13 +296,12 @@ namespace Welririx.CDR.CodeEnforcement
 
                         if (ctcvgc != null)
                         {
-                            Result res;
                             // Clear comes before the group is set, so rows from a previously shown
                             // group are not kept.
                             ctcvgc.Clear();
                             ctcvgc.CodeViolationGroup = actionNodeId.Substring(5);
                             
-                            res = ctcvgc.Load();
+                            ctcvgc.Load();
                             // The group is saved to state so that later grid add, update and
                             // delete actions target this group.
                             SaveStateValue(ID_GroupInGridVar, actionNodeId.Substring(5));
@@ -323,11 +322,10 @@ namespace Welririx.CDR.CodeEnforcement
 
                         if (cvlc != null)
                         {
-                            Result res;
                             cvlc.Clear();
                             cvlc.CodeViolationGroup = actionNodeId.Substring(5);                            
 
-                            res = cvlc.Load();
+                            cvlc.Load();
                             SaveStateValue(ID_GroupInGridVar, actionNodeId.Substring(5));
 
                             //Swap view to grid;
@@ -590,9 +588,9 @@ namespace Welririx.CDR.CodeEnforcement
                 // category nodes or neither.
                 if (CurrentUser.HasAccess(17452))
                 {
-                    TreeNodeWeb nodeQCat = new TreeNodeWeb("CCAT_" + nodeID.Substring(6), "Case Types");
-                    nodeQCat.IconUrl = "none";
-                    Page.AddCommand(new CmdAddTreeNode(ID_TreeControl, nodeID, nodeQCat, true));
+                    TreeNodeWeb nodeCCat = new TreeNodeWeb("CCAT_" + nodeID.Substring(6), "Case Types");
+                    nodeCCat.IconUrl = "none";
+                    Page.AddCommand(new CmdAddTreeNode(ID_TreeControl, nodeID, nodeCCat, true));
 
                     //Create no more nodes command
                     Page.AddCommand(new CmdNoMoreTreeNodes(ID_TreeControl, "CCAT_" + nodeID.Substring(6)));
@@ -949,7 +947,7 @@ namespace Welririx.CDR.CodeEnforcement
                                             // message.
                                             if (res == Result.NoDataFound)
                                             {
-                                                invalidColID = ((WebControl)cell.Column).ID;
+                                                invalidColID = cell.Column.ID;
                                                 invalidMsg = "Property on grid - " + propertyName + " is invalid ";
 
                                                 cvt.RollBackTransaction();
@@ -1067,7 +1065,7 @@ namespace Welririx.CDR.CodeEnforcement
 
                                                 if (res == Result.NoDataFound)
                                                 {
-                                                    invalidColID = ((WebControl)cell.Column).ID;
+                                                    invalidColID = cell.Column.ID;
                                                     invalidMsg = "Property on grid - " + propertyName + " is invalid ";
 
                                                     cvt.RollBackTransaction();
@@ -1161,34 +1159,34 @@ namespace Welririx.CDR.CodeEnforcement
                         foreach (GridState.GridCell cell in row.Cells)
                         {
                             string cellValue = "";
-                            if (((WebControl)cell.Column).ID == "gcCode")
+                            if (cell.Column.ID == "gcCode")
                             {
                                 cellValue = cell.Value.ToString();
                                 if (cellValue.Length > 30)
                                 {
-                                    colID = ((WebControl)cell.Column).ID;
+                                    colID = cell.Column.ID;
                                     maxLength = "30";
                                     // The break stops checking this row's cells. The remaining
                                     // rows are still checked.
                                     break;
                                 }
                             }
-                            else if ((((WebControl)cell.Column).ID == "gcStandardsGroup") || (((WebControl)cell.Column).ID == "gcCodeSection") || (((WebControl)cell.Column).ID == "gcDescription"))
+                            else if ((cell.Column.ID == "gcStandardsGroup") || (cell.Column.ID == "gcCodeSection") || (cell.Column.ID == "gcDescription"))
                             {
                                 cellValue = cell.Value.ToString();
                                 if (cellValue.Length > 300)
                                 {
-                                    colID = ((WebControl)cell.Column).ID;
+                                    colID = cell.Column.ID;
                                     maxLength = "300";
                                     break;
                                 }
                             }
-                            else if (((WebControl)cell.Column).ID == "gcBookYear")
+                            else if (cell.Column.ID == "gcBookYear")
                             {
                                 cellValue = cell.Value.ToString();
                                 if (cellValue.Length > 15)
                                 {
-                                    colID = ((WebControl)cell.Column).ID;
+                                    colID = cell.Column.ID;
                                     maxLength = "15";
                                     break;
                                 }
@@ -1203,32 +1201,32 @@ namespace Welririx.CDR.CodeEnforcement
                         foreach (GridState.GridCell cell in row.Cells)
                         {
                             string cellValue = "";
-                            if (((WebControl)cell.Column).ID == "gcCode")
+                            if (cell.Column.ID == "gcCode")
                             {
                                 cellValue = cell.Value.ToString();
                                 if (cellValue.Length > 30)
                                 {
-                                    colID = ((WebControl)cell.Column).ID;
+                                    colID = cell.Column.ID;
                                     maxLength = "30";
                                     break;
                                 }
                             }
-                            else if ((((WebControl)cell.Column).ID == "gcStandardsGroup") || (((WebControl)cell.Column).ID == "gcCodeSection") || (((WebControl)cell.Column).ID == "gcDescription"))
+                            else if ((cell.Column.ID == "gcStandardsGroup") || (cell.Column.ID == "gcCodeSection") || (cell.Column.ID == "gcDescription"))
                             {
                                 cellValue = cell.Value.ToString();
                                 if (cellValue.Length > 300)
                                 {
-                                    colID = ((WebControl)cell.Column).ID;
+                                    colID = cell.Column.ID;
                                     maxLength = "300";
                                     break;
                                 }
                             }
-                            else if (((WebControl)cell.Column).ID == "gcBookYear")
+                            else if (cell.Column.ID == "gcBookYear")
                             {
                                 cellValue = cell.Value.ToString();
                                 if (cellValue.Length > 15)
                                 {
-                                    colID = ((WebControl)cell.Column).ID;
+                                    colID = cell.Column.ID;
                                     maxLength = "15";
                                     break;
                                 }
@@ -1272,9 +1270,9 @@ namespace Welririx.CDR.CodeEnforcement
                         string sCodeViolationGroup = (string)GetStateValue(ID_GroupInGridVar);
 
 
-                        ICodeViolation queueType = (ICodeViolation)NewComponent("Welririx.CDR.CodeEnforcement.CodeViolation", CurrentUser);
-                        queueType.Code = code;
-                        res = queueType.Load();
+                        ICodeViolation cvt = (ICodeViolation)NewComponent("Welririx.CDR.CodeEnforcement.CodeViolation", CurrentUser);
+                        cvt.Code = code;
+                        res = cvt.Load();
 
                         if (!res.IsNoDataFound)
                         {
@@ -1282,25 +1280,25 @@ namespace Welririx.CDR.CodeEnforcement
                             // user is told why.
                             if (!isCodeViolationInUse(code))
                             {
-                                res = queueType.BeginTransaction();
+                                res = cvt.BeginTransaction();
                                 if (res.IsSuccess)
                                 {
                                     try
                                     {
-                                        res = queueType.Delete();
+                                        res = cvt.Delete();
 
                                         if (res.IsSuccess)
                                         {
-                                            queueType.CommitTransaction();
+                                            cvt.CommitTransaction();
                                         }
                                         else
                                         {
-                                            queueType.RollBackTransaction();
+                                            cvt.RollBackTransaction();
                                         }
                                     }
                                     catch (Exception ex)
                                     {
-                                        queueType.RollBackTransaction();
+                                        cvt.RollBackTransaction();
                                         OpenErrorBox(ex);
                                     }
                                 }
@@ -1645,11 +1643,11 @@ namespace Welririx.CDR.CodeEnforcement
             VContext.Session[SessionPopupSource] = VContext.SourceID;
             string appletName = "Welririx.CDR.CodeEnforcement.CaseCodeViolationTypePopupApplet";
             // the call back delegate
-            EventDelegate addressClosedCallBack = new EventDelegate(PopupClosed);
+            EventDelegate popupClosedCallBack = new EventDelegate(PopupClosed);
             // the argument that will be passed to the child
             object[] args = new object[] {true};
 
-            res = CallChildApplet(appletName, addressClosedCallBack, args);
+            res = CallChildApplet(appletName, popupClosedCallBack, args);
             return res;
         }
 
