@@ -233,7 +233,7 @@ namespace Welririx.CDR.CodeEnforcement
 				// requests by SaveStateSettings.
 				if (m_GridNamesList != null && grdViolateCode.ClientID.Length > 0)
 				{
-					m_GridNamesList.Add(grdViolateCode.ClientID.ToString());
+					m_GridNamesList.Add(grdViolateCode.ClientID);
 				}
 			}
 			return result;
@@ -390,10 +390,7 @@ namespace Welririx.CDR.CodeEnforcement
 
 		public override Welririx.Core.Result OnValidate()
 		{
-			Welririx.Core.Result result = Result.Success;
-			result	= base.OnValidate();
-
-			return result;
+			return base.OnValidate();
 		}
 
 
@@ -461,7 +458,7 @@ namespace Welririx.CDR.CodeEnforcement
                 IViolatedCode componentViolatedCode = (IViolatedCode)ServerApplication.NewComponent("Welririx.CDR.CodeEnforcement.ViolatedCode", null, CurrentUser);
                 // load the ViolatedCode
                 componentViolatedCode.CaseInspectionCodeViolationKey = nKey;
-                result = ((Welririx.Core.Business.IComponent)componentViolatedCode).LoadByKey();
+                result = componentViolatedCode.LoadByKey();
 
                 // if(ViolatedCode is loaded) delete the ViolatedCode
                 if(result.IsSuccess && result.Code != Result.NoDataFound.Code)
@@ -469,13 +466,13 @@ namespace Welririx.CDR.CodeEnforcement
                     string strTransName = "DeleteViolatedCode";
                     // The delete runs in a named transaction. On a failed delete, the rollback
                     // result is added to the error and the method returns before the reload.
-                    result = ((Welririx.Core.Business.IComponent)componentViolatedCode).BeginTransaction(strTransName);
+                    result = componentViolatedCode.BeginTransaction(strTransName);
                     if(result.IsSuccess)
                     {
-                        result = ((Welririx.Core.Business.IComponent)componentViolatedCode).Delete();
+                        result = componentViolatedCode.Delete();
                         if(result.IsSuccess)
                         {
-                            result = ((Welririx.Core.Business.IComponent)componentViolatedCode).CommitTransaction(strTransName);
+                            result = componentViolatedCode.CommitTransaction(strTransName);
                             if (result.IsSuccess)
                             {
                                 result = ReloadViolatedCodeCollection();
@@ -483,7 +480,7 @@ namespace Welririx.CDR.CodeEnforcement
                         }
                         else
                         {
-                            result = result + ((Welririx.Core.Business.IComponent)componentViolatedCode).RollBackTransaction(strTransName);
+                            result = result + componentViolatedCode.RollBackTransaction(strTransName);
                             return result;
                         }
 
@@ -515,7 +512,7 @@ namespace Welririx.CDR.CodeEnforcement
 				{
 					return HandleSessionExpiration();
 				}
-				result = ((Welririx.Core.Business.IReadOnlyComponent)cmpViolateCodeCollection).Clear();
+				result = cmpViolateCodeCollection.Clear();
 
                 if (result.IsSuccess)
                 {
@@ -532,7 +529,7 @@ namespace Welririx.CDR.CodeEnforcement
                         cmpViolateCodeCollection.Inspection = nPrimaryKey;
                     }
 
-                    result = ((Welririx.Core.Business.IReadOnlyComponent)cmpViolateCodeCollection).Load();
+                    result = cmpViolateCodeCollection.Load();
                     if (result.IsSuccess && !result.IsNoDataFound)
                     {
                         result = SetViolatedCodeGridStateProperty();
@@ -605,7 +602,6 @@ namespace Welririx.CDR.CodeEnforcement
                 {
                     Welririx.UI.Web.Controls.GridState.GridRowCollection arrRow = grdState.SelectedRows;
 
-                    string sLogMessage = NullDefault.StringDefault;
                     Welririx.CDR.CodeEnforcement.IViolatedCode cmpViolateCode = (IViolatedCode)NewComponent("Welririx.CDR.CodeEnforcement.ViolatedCode", CurrentUser);
                     if (cmpViolateCode != null)
                     {
@@ -651,7 +647,7 @@ namespace Welririx.CDR.CodeEnforcement
                                     result = result + cmpViolateCode.Update();
                                 }
                             }
-                            if (result.IsSuccess && result.IsSuccess)
+                            if (result.IsSuccess)
                             {
                                 // Process Next State - as defined by the rules
                                 result = result + cmpViolateCode.Case.ProcessNextState();
