@@ -134,20 +134,20 @@ namespace Welririx.CDR.CodeEnforcement
                 System.Collections.ArrayList input = (System.Collections.ArrayList)oInputObject;
                 int nCaseInspectionCodeViolationKey = int.Parse(input[0].ToString());
                 int nAssociatedKey = int.Parse(input[1].ToString());
-                string strAssData = input[2].ToString();
+                string strAssociatedType = input[2].ToString();
                 SaveStateValue("CaseInspectionCodeViolationKey", nCaseInspectionCodeViolationKey);
                 SaveStateValue("AssociatedKey", nAssociatedKey);
-                SaveStateValue("AssociatedType", strAssData);
+                SaveStateValue("AssociatedType", strAssociatedType);
 
                 IViolatedCode vlCode = (IViolatedCode)CompList.GetByID(m_VIOLATEDCODE);
                 // The associated type sets where the case key comes from. A case uses the key
                 // directly. A plan review or inspection is loaded first and its case key is used.
                 // Any value other than CASE or REVIEW is treated as an inspection.
-                if (strAssData.CompareTo("CASE") == 0)    // From Case
+                if (strAssociatedType.CompareTo("CASE") == 0)    // From Case
                 {
                     vlCode.Case.CaseKey = nAssociatedKey;
                 }
-                else if (strAssData.CompareTo("REVIEW") == 0)    // From Plan Review
+                else if (strAssociatedType.CompareTo("REVIEW") == 0)    // From Plan Review
                 {
                     vlCode.ReviewKey.ReviewKey = nAssociatedKey;
                     vlCode.ReviewKey.LoadByKey();
@@ -200,7 +200,7 @@ namespace Welririx.CDR.CodeEnforcement
             try
             {
                 res = base.InitialLoad();
-                // After Opening the modal Record Code Violations view, automatically search charges.
+                // After Opening the modal Record Code Violations view, automatically search code violations.
                 if (res.IsSuccess && GetStateValue(m_SVCURRENTPAGE) != null && ((string)GetStateValue(m_SVCURRENTPAGE)).ToUpper().Equals("RECORDCODEVIOLATIONS"))
                     res += OnClickSearch();
             }
@@ -337,7 +337,7 @@ namespace Welririx.CDR.CodeEnforcement
 
                     if (objTempCodeViolations != null)
                     {
-                        System.Collections.ArrayList arrSelectedCharges = new System.Collections.ArrayList();
+                        System.Collections.ArrayList arrSelectedCodes = new System.Collections.ArrayList();
                         foreach (Welririx.UI.Web.Controls.GridState.GridRow selectedRow in cvCollection)
                         {
                             if (res.IsSuccess)
@@ -368,7 +368,7 @@ namespace Welririx.CDR.CodeEnforcement
                                                 interimViol.ViolationCode.Code = Converter.CastToString(gridCell.Value);
                                                 res += interimViol.Add();
                                                 if (res.IsSuccess)
-                                                    arrSelectedCharges.Add(gridCell.Value);
+                                                    arrSelectedCodes.Add(gridCell.Value);
                                             }
                                             res += tempCodeViol.SetProperty(strCellBinder, gridCell.Value);
                                         }
@@ -378,7 +378,7 @@ namespace Welririx.CDR.CodeEnforcement
                             }
                         }
                         if (res.IsSuccess)
-                            res += Page.AddCommand(new Welririx.UI.Web.Controls.CmdSelectMultipleGridRows(cvGrid.ID, arrSelectedCharges, false));
+                            res += Page.AddCommand(new Welririx.UI.Web.Controls.CmdSelectMultipleGridRows(cvGrid.ID, arrSelectedCodes, false));
 
                         // The comments are cleared after an insert, so the next batch entered in
                         // the same popup starts with no comment.
@@ -401,30 +401,30 @@ namespace Welririx.CDR.CodeEnforcement
             Welririx.Core.Result res = Welririx.Core.Result.Success;
             if (objTempCodeViolations != null)
             {
-                System.Data.DataTable dtChargeViolationAdded = null;
+                System.Data.DataTable dtCodeViolationAdded = null;
                 if (GetStateValue(m_SVLATESTSAVEDCODEVIOLATIONS) != null)
-                    dtChargeViolationAdded = (System.Data.DataTable)GetStateValue(m_SVLATESTSAVEDCODEVIOLATIONS);
+                    dtCodeViolationAdded = (System.Data.DataTable)GetStateValue(m_SVLATESTSAVEDCODEVIOLATIONS);
                 else
                 {
-                    dtChargeViolationAdded = new System.Data.DataTable();
-                    dtChargeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedCodeViol", typeof(string)));
-                    dtChargeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedCVGrp", typeof(string)));
-                    dtChargeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedDescription", typeof(string)));
-                    dtChargeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedCodeViolText", typeof(string)));
-                    dtChargeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedLocation", typeof(string)));
-                    dtChargeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedEffDate", typeof(System.DateTime)));
-                    dtChargeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedExpDate", typeof(System.DateTime)));
-                    dtChargeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedRecordCounter", typeof(int)));
-                    SaveStateValue(m_SVLATESTSAVEDCODEVIOLATIONS, dtChargeViolationAdded);
+                    dtCodeViolationAdded = new System.Data.DataTable();
+                    dtCodeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedCodeViol", typeof(string)));
+                    dtCodeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedCVGrp", typeof(string)));
+                    dtCodeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedDescription", typeof(string)));
+                    dtCodeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedCodeViolText", typeof(string)));
+                    dtCodeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedLocation", typeof(string)));
+                    dtCodeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedEffDate", typeof(System.DateTime)));
+                    dtCodeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedExpDate", typeof(System.DateTime)));
+                    dtCodeViolationAdded.Columns.Add(new System.Data.DataColumn("gcSavedRecordCounter", typeof(int)));
+                    SaveStateValue(m_SVLATESTSAVEDCODEVIOLATIONS, dtCodeViolationAdded);
                 }
                 try
                 {
                     // The record counter continues from the current row count. For example, with 3
                     // rows already saved, two new violations get counters 3 and 4.
-                    int nUpdateRecord = dtChargeViolationAdded.Rows.Count;
+                    int nUpdateRecord = dtCodeViolationAdded.Rows.Count;
                     foreach (Welririx.CDR.CodeEnforcement.ICodeViolation codeViolation in objTempCodeViolations)
                     {
-                        dtChargeViolationAdded.Rows.Add(new object[] { codeViolation.Code,
+                        dtCodeViolationAdded.Rows.Add(new object[] { codeViolation.Code,
                                                                     codeViolation.CodeViolationGroup.Code,
                                                                     codeViolation.Description,
                                                                     codeViolation.CodeText,
@@ -434,7 +434,7 @@ namespace Welririx.CDR.CodeEnforcement
                                                                     nUpdateRecord});
                         nUpdateRecord++;
                     }
-                    res += BindGridToDataTable("gdCodeViolation", ref dtChargeViolationAdded);
+                    res += BindGridToDataTable("gdCodeViolation", ref dtCodeViolationAdded);
                 }
                 catch (System.Exception exc)
                 {
@@ -509,7 +509,7 @@ namespace Welririx.CDR.CodeEnforcement
             Welririx.Core.Result res = Welririx.Core.Result.Success;
             Welririx.Core.Result PriRes = Welririx.Core.Result.Success;
             string sServiceName = "CDR.CodeEnforcement";
-            string sB1Table = "CodeViolation";
+            string sCodeViolationTable = "CodeViolation";
 
             Welririx.CDR.CodeEnforcement.ICodeViolationCollection codeViolations = (Welririx.CDR.CodeEnforcement.ICodeViolationCollection)CompList.GetByID(m_CODEVIOLATIONS);
             if (codeViolations != null)
@@ -520,7 +520,7 @@ namespace Welririx.CDR.CodeEnforcement
                 {
                     // This base restriction keeps rows with a null code out of the search, and it
                     // keeps the restriction list from being empty when no filter is entered.
-                    SCRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".Code", Welririx.Core.Data.ComparisonOperator.IsNotNull, "null"));
+                    SCRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".Code", Welririx.Core.Data.ComparisonOperator.IsNotNull, "null"));
 
                     string strCodeVioltCode = Converter.CastToString(GetControlValue("ebCodeViol"));
                     string strCodeVioltDesc = Converter.CastToString(GetControlValue("ebDescription"));
@@ -544,7 +544,7 @@ namespace Welririx.CDR.CodeEnforcement
                         else
                             comp = Welririx.Core.Data.ComparisonOperator.Equal;
 
-                        SCRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".Code", comp, strCodeVioltCode));
+                        SCRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".Code", comp, strCodeVioltCode));
                     }
 
                     if (!strCodeVioltDesc.Equals(NullDefault.StringDefault) && strCodeVioltDesc.CompareTo("") != 0)
@@ -559,7 +559,7 @@ namespace Welririx.CDR.CodeEnforcement
                         else
                             comp = Welririx.Core.Data.ComparisonOperator.Equal;
 
-                        SCRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".Description", comp, strCodeVioltDesc));
+                        SCRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".Description", comp, strCodeVioltDesc));
                     }
 
                     if (!strCodeVioltGrp.Equals(NullDefault.StringDefault) && strCodeVioltGrp.CompareTo("") != 0)
@@ -574,7 +574,7 @@ namespace Welririx.CDR.CodeEnforcement
                         else
                             comp = Welririx.Core.Data.ComparisonOperator.Equal;
 
-                        SCRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".CodeViolationGroup.Code", comp, strCodeVioltGrp));
+                        SCRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".CodeViolationGroup.Code", comp, strCodeVioltGrp));
                     }
 
                     string strKeyOfCheckbox = GetDecoratedName("ckEffectiveOnly");
@@ -584,27 +584,27 @@ namespace Welririx.CDR.CodeEnforcement
                     // therefore shows only if both the code and its group are in force today.
                     if (strKeyOfCheckbox == null || (bool)GetControlValue(strKeyOfCheckbox))
                     {
-                        Welririx.Core.Data.DBOperativeCollection dateHidden = new Welririx.Core.Data.DBOperativeCollection();
-                        dateHidden.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".EffectiveDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
-                        dateHidden.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".EffectiveDate", Welririx.Core.Data.ComparisonOperator.LessThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
+                        Welririx.Core.Data.DBOperativeCollection effectiveDate = new Welririx.Core.Data.DBOperativeCollection();
+                        effectiveDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".EffectiveDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
+                        effectiveDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".EffectiveDate", Welririx.Core.Data.ComparisonOperator.LessThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
                         // The inner OR wraps the two tests on the same field. The outer AND joins
                         // the group to the other restrictions.
-                        SCRestriction.Add(new Welririx.Core.Data.IDOpNestCollection(dateHidden, Welririx.Core.Data.Concatinator.Or, Welririx.Core.Data.Concatinator.And));
+                        SCRestriction.Add(new Welririx.Core.Data.IDOpNestCollection(effectiveDate, Welririx.Core.Data.Concatinator.Or, Welririx.Core.Data.Concatinator.And));
 
                         Welririx.Core.Data.DBOperativeCollection expireDate = new Welririx.Core.Data.DBOperativeCollection();
-                        expireDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".ExpireDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
-                        expireDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".ExpireDate", Welririx.Core.Data.ComparisonOperator.GreaterThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
+                        expireDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".ExpireDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
+                        expireDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".ExpireDate", Welririx.Core.Data.ComparisonOperator.GreaterThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
                         SCRestriction.Add(new Welririx.Core.Data.IDOpNestCollection(expireDate, Welririx.Core.Data.Concatinator.Or, Welririx.Core.Data.Concatinator.And));
 
                         Welririx.Core.Data.DBOperativeCollection cVGrpEffDate = new Welririx.Core.Data.DBOperativeCollection();
-                        cVGrpEffDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".CodeViolationGroup.EffectiveDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
-                        cVGrpEffDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".CodeViolationGroup.EffectiveDate", Welririx.Core.Data.ComparisonOperator.LessThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
+                        cVGrpEffDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".CodeViolationGroup.EffectiveDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
+                        cVGrpEffDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".CodeViolationGroup.EffectiveDate", Welririx.Core.Data.ComparisonOperator.LessThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
                         SCRestriction.Add(new Welririx.Core.Data.IDOpNestCollection(cVGrpEffDate, Welririx.Core.Data.Concatinator.Or, Welririx.Core.Data.Concatinator.And));
 
-                        Welririx.Core.Data.DBOperativeCollection expireCode = new Welririx.Core.Data.DBOperativeCollection();
-                        expireCode.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".CodeViolationGroup.ExpireDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
-                        expireCode.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".CodeViolationGroup.ExpireDate", Welririx.Core.Data.ComparisonOperator.GreaterThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
-                        SCRestriction.Add(new Welririx.Core.Data.IDOpNestCollection(expireCode, Welririx.Core.Data.Concatinator.Or, Welririx.Core.Data.Concatinator.And));
+                        Welririx.Core.Data.DBOperativeCollection cVGrpExpDate = new Welririx.Core.Data.DBOperativeCollection();
+                        cVGrpExpDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".CodeViolationGroup.ExpireDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
+                        cVGrpExpDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".CodeViolationGroup.ExpireDate", Welririx.Core.Data.ComparisonOperator.GreaterThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
+                        SCRestriction.Add(new Welririx.Core.Data.IDOpNestCollection(cVGrpExpDate, Welririx.Core.Data.Concatinator.Or, Welririx.Core.Data.Concatinator.And));
                     }
 
                     //This code is to only select codeviolation groups which are valid for the case type.
@@ -630,15 +630,15 @@ namespace Welririx.CDR.CodeEnforcement
                         // counts as having no limit.
                         if (strKeyOfCheckbox == null || (bool)GetControlValue(strKeyOfCheckbox))
                         {
-                            Welririx.Core.Data.DBOperativeCollection sCrEffDate = new Welririx.Core.Data.DBOperativeCollection();
-                            sCrEffDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, strCase + "TypeCodeViolationGroup.EffectiveDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
-                            sCrEffDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, strCase + "TypeCodeViolationGroup.EffectiveDate", Welririx.Core.Data.ComparisonOperator.LessThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
-                            sbCaseTypeRestriction.Add(new Welririx.Core.Data.IDOpNestCollection(sCrEffDate, Welririx.Core.Data.Concatinator.Or, Welririx.Core.Data.Concatinator.And));
+                            Welririx.Core.Data.DBOperativeCollection caseTypeEffDate = new Welririx.Core.Data.DBOperativeCollection();
+                            caseTypeEffDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, strCase + "TypeCodeViolationGroup.EffectiveDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
+                            caseTypeEffDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, strCase + "TypeCodeViolationGroup.EffectiveDate", Welririx.Core.Data.ComparisonOperator.LessThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
+                            sbCaseTypeRestriction.Add(new Welririx.Core.Data.IDOpNestCollection(caseTypeEffDate, Welririx.Core.Data.Concatinator.Or, Welririx.Core.Data.Concatinator.And));
 
-                            Welririx.Core.Data.DBOperativeCollection cRExpDate = new Welririx.Core.Data.DBOperativeCollection();
-                            cRExpDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, strCase + "TypeCodeViolationGroup.ExpireDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
-                            cRExpDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, strCase + "TypeCodeViolationGroup.ExpireDate", Welririx.Core.Data.ComparisonOperator.GreaterThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
-                            sbCaseTypeRestriction.Add(new Welririx.Core.Data.IDOpNestCollection(cRExpDate, Welririx.Core.Data.Concatinator.Or, Welririx.Core.Data.Concatinator.And));
+                            Welririx.Core.Data.DBOperativeCollection caseTypeExpDate = new Welririx.Core.Data.DBOperativeCollection();
+                            caseTypeExpDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, strCase + "TypeCodeViolationGroup.ExpireDate", Welririx.Core.Data.ComparisonOperator.IsNull, "null"));
+                            caseTypeExpDate.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, strCase + "TypeCodeViolationGroup.ExpireDate", Welririx.Core.Data.ComparisonOperator.GreaterThanOrEqual, Welririx.Core.ServerApplication.GetDateToday()));
+                            sbCaseTypeRestriction.Add(new Welririx.Core.Data.IDOpNestCollection(caseTypeExpDate, Welririx.Core.Data.Concatinator.Or, Welririx.Core.Data.Concatinator.And));
                         }
 
                         Welririx.Core.Data.DataSource ds = new Welririx.Core.Data.DataSource();
@@ -674,7 +674,7 @@ namespace Welririx.CDR.CodeEnforcement
                                     foreach (System.Data.DataRow drCode in dsCVGroup.Tables[0].Rows)
                                     {
                                         string strCVGCode = (string)drCode[0];
-                                        sbCaseTypeRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".CodeViolationGroup.Code", Welririx.Core.Data.ComparisonOperator.Equal, strCVGCode));
+                                        sbCaseTypeRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".CodeViolationGroup.Code", Welririx.Core.Data.ComparisonOperator.Equal, strCVGCode));
                                     }
                                     // The per-group Equal tests are nested in one OR group, and
                                     // that group is joined to the rest of the search by AND. This
@@ -684,7 +684,7 @@ namespace Welririx.CDR.CodeEnforcement
                                     SCRestriction.Add(new Welririx.Core.Data.IDOpNestCollection(sbCaseTypeRestriction, Welririx.Core.Data.Concatinator.Or, Welririx.Core.Data.Concatinator.And));
                                 }
                                 else
-                                    SCRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sB1Table + ".CodeViolationGroup.Code", Welririx.Core.Data.ComparisonOperator.Equal, ""));
+                                    SCRestriction.Add(new Welririx.Core.Data.IDOperativeByCommonID(sServiceName, sCodeViolationTable + ".CodeViolationGroup.Code", Welririx.Core.Data.ComparisonOperator.Equal, ""));
                             }
                             else
                                 OpenMessageBox("Unable to intialize the data source.");
@@ -703,19 +703,19 @@ namespace Welririx.CDR.CodeEnforcement
         /// Only the two known grid IDs are refreshed. Any other ID does nothing and returns
         /// success.
         /// </summary>
-        private Welririx.Core.Result SetCodeViolationTypeGridStateProperty(string strGirdID)
+        private Welririx.Core.Result SetCodeViolationTypeGridStateProperty(string strGridID)
         {
             Welririx.Core.Result res = Welririx.Core.Result.Success;
-            switch (strGirdID)
+            switch (strGridID)
             {
                 case "gdSearch":
-                    Welririx.UI.Web.Controls.GridState gsSearch = GetControlValue(strGirdID) as Welririx.UI.Web.Controls.GridState;
+                    Welririx.UI.Web.Controls.GridState gsSearch = GetControlValue(strGridID) as Welririx.UI.Web.Controls.GridState;
                     if (gsSearch != null)
                         res += gsSearch.Refresh(true);
                     break;
 
                 case "gdCodeViolation":
-                    Welririx.UI.Web.Controls.GridState gsCodeViolation = GetControlValue(strGirdID) as Welririx.UI.Web.Controls.GridState;
+                    Welririx.UI.Web.Controls.GridState gsCodeViolation = GetControlValue(strGridID) as Welririx.UI.Web.Controls.GridState;
                     if (gsCodeViolation != null)
                         res += gsCodeViolation.Refresh(true);
                     break;
